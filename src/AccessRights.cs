@@ -1,0 +1,9 @@
+namespace ConfigurationEditor.DeviceCommunication
+{
+    public enum AccessRights
+    {
+        None,
+        ReadOnly,
+        ReadWrite
+    }
+}

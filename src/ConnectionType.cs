@@ -1,0 +1,9 @@
+namespace ConfigurationEditor.DeviceCommunication
+{
+    public enum ConnectionType
+    {
+        Tcp,
+        Rtu,
+        None
+    }
+}
