@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text.Json.Serialization;
 
-namespace DeviceConfigModel;
+namespace ConfigurationEditor.DeviceCommunication.JsonModels;
 
 /// <summary>
 /// JSON shape of a device configuration; every member is nullable because any key may be absent

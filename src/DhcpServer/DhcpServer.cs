@@ -96,9 +96,9 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
 
             _controller.SetConfig(ctrlConfig);
 
-            // Always reports the suggested address, even when the config supplied another.
+            // Reports the address applied: the supplied one, else the suggested one.
             return new DhcpServerProperties(
-            recommendedAddress.ToString(),
+            (config.IpAddress ?? recommendedAddress).ToString(),
             gateway.ToString(),
             primaryDns.ToString());
         }

@@ -1,5 +1,4 @@
 using DeviceConfigModel = ConfigurationEditor.DeviceCommunication.JsonModels;
-using ConfigurationEditor.DeviceCommunication.Parameters;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -631,7 +630,7 @@ public static class DeviceConfigMapper
         {
             Name = param.Name,
             AccessRights = FormatAccessRights(param.AccessRights),
-            Value = param.PreparedValue as bool?,
+            Value = (param.PreparedValue ?? param.DeviceValue) as bool?,
             DefaultValue = param.DefaultValue as bool?,
             MinValue = null,
             MaxValue = null,
@@ -684,11 +683,11 @@ public static class DeviceConfigMapper
                             Label = ((EnumOption)param.DeviceValue).Label,
                             Value = ((EnumOption)param.DeviceValue).Value
                         },
-                Selected = param.SelectedOption is not null
+                Selected = (param.PreparedOption ?? param.SelectedOption) is { } selected
                     ? new DeviceConfigModel.EnumEntry
                     {
-                        Label = param.SelectedOption.Label,
-                        Value = param.SelectedOption.Value
+                        Label = selected.Label,
+                        Value = selected.Value
                     }
                     : param.DeviceValue is null
                         ? new DeviceConfigModel.EnumEntry()

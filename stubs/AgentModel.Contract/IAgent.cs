@@ -1,0 +1,7 @@
+// Stand-in for AgentModel.Contract, the message contract that the library's caller hands in.
+namespace AgentModel.Contract;
+
+public interface IAgent<T>
+{
+    void Send(T message);
+}
