@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 
 
@@ -28,8 +29,8 @@ namespace ConfigurationEditor.DeviceCommunication.Mapping
         public static RangedParameter SetRangedValues(this RangedParameter param, dynamic? jsonParam)
         {
             // Null-conditional ToString passes null, not an empty string, for each absent field.
-            param.SetValues(jsonParam.Value?.ToString(), jsonParam.DefaultValue?.ToString(),
-                 jsonParam.MinValue?.ToString(), jsonParam.MaxValue?.ToString());
+            param.SetValues(jsonParam.Value?.ToString(CultureInfo.InvariantCulture), jsonParam.DefaultValue?.ToString(CultureInfo.InvariantCulture),
+                 jsonParam.MinValue?.ToString(CultureInfo.InvariantCulture), jsonParam.MaxValue?.ToString(CultureInfo.InvariantCulture));
 
             return param;
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using ConfigurationEditor.DeviceCommunication.JsonModels;
 using ConfigurationEditor.DeviceCommunication.Mapping;
@@ -97,16 +98,29 @@ public class MappingTests
         Assert.False(flat[0].IsModified);
     }
 
-    [Fact]
-    public void MapToJsonGivesBackTheLoadedValues()
+    [Theory]
+    [InlineData("")]
+    [InlineData("ru-RU")]
+    public void MapToJsonGivesBackTheLoadedValues(string culture)
     {
-        var loaded = DeviceConfigMapper.MapToDomain(DeviceFile());
+        var before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            var loaded = DeviceConfigMapper.MapToDomain(DeviceFile());
 
-        string saved = JsonSerializer.Serialize(DeviceConfigMapper.MapToJson(loaded));
-        var reloaded = DeviceConfigMapper.MapToDomain(JsonSerializer.Deserialize<DeviceConfig>(saved)!);
+            var json = DeviceConfigMapper.MapToJson(loaded);
+            Assert.Equal(21.5, json.Catalogues![0].Floats![0].Value);
+            string saved = JsonSerializer.Serialize(json);
+            var reloaded = DeviceConfigMapper.MapToDomain(JsonSerializer.Deserialize<DeviceConfig>(saved)!);
 
-        Assert.Equal(loaded.CollectParameters().Select(p => (p.Name, p.DeviceValue)),
-            reloaded.CollectParameters().Select(p => (p.Name, p.DeviceValue)));
+            Assert.Equal(loaded.CollectParameters().Select(p => (p.Name, p.DeviceValue)),
+                reloaded.CollectParameters().Select(p => (p.Name, p.DeviceValue)));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
     }
 
     [Fact]
