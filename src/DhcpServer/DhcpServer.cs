@@ -68,8 +68,8 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
             if (unicast == null)
                 return null;
 
-            // A missing gateway or DNS becomes IPAddress.None and is passed on and reported in
-            // that form.
+            // A missing gateway or DNS becomes IPAddress.None and is reported in that form; a missing
+            // gateway is passed on in that form too, a missing DNS is left out.
             var gateway = ipProps.GatewayAddresses
                 .FirstOrDefault(ga => ga.Address.AddressFamily == AddressFamily.InterNetwork)?.Address
                 ?? IPAddress.None;
@@ -80,11 +80,11 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
 
             _serverIp = unicast.Address;
             byte[] bytes = _serverIp.GetAddressBytes();
-            bytes[3] = (byte)(bytes[3] + 1);
+            bytes[3] = (byte)(bytes[3] < 254 ? bytes[3] + 1 : bytes[3] - 1);
             var recommendedAddress = new IPAddress(bytes);
 
-            // The adapter's own DNS comes first, ahead of the caller's extra servers.
-            var AditionalDnses = new List<IPAddress> { primaryDns };
+            // The adapter's own DNS, if it has one, comes first, ahead of the caller's extra servers.
+            var AditionalDnses = primaryDns.Equals(IPAddress.None) ? new List<IPAddress>() : new List<IPAddress> { primaryDns };
             AditionalDnses.AddRange(config.AdditionalDnsServers);
 
             var ctrlConfig = new DhcpConfig(
