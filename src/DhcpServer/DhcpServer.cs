@@ -24,7 +24,7 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
     /// </summary>
     public class DhcpServer : IDhcpServer
     {
-        private IAgent<LogMessage> l;
+        private IAgent<LogMessage> _logAgent;
         private readonly DhcpController _controller;
         /// <summary>
         /// Remembers addresses already reported so IpAcknowledged fires once per address until Stop
@@ -38,7 +38,7 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
 
         public DhcpServer(IAgent<LogMessage> logAgent)
         {
-            l = logAgent;
+            _logAgent = logAgent;
             _controller = new DhcpController();
             _acknowledgedIps = new HashSet<IPAddress>();
             // IPAddress.None until SetConfig finds an IPv4 address on the chosen adapter.
@@ -84,14 +84,14 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
             var recommendedAddress = new IPAddress(bytes);
 
             // The adapter's own DNS, if it has one, comes first, ahead of the caller's extra servers.
-            var AditionalDnses = primaryDns.Equals(IPAddress.None) ? new List<IPAddress>() : new List<IPAddress> { primaryDns };
-            AditionalDnses.AddRange(config.AdditionalDnsServers);
+            var dnsServers = primaryDns.Equals(IPAddress.None) ? new List<IPAddress>() : new List<IPAddress> { primaryDns };
+            dnsServers.AddRange(config.AdditionalDnsServers);
 
             var ctrlConfig = new DhcpConfig(
             config.IpAddress ?? recommendedAddress,
             config.Mask,
             gateway,
-            AditionalDnses,
+            dnsServers,
             _serverIp);
 
             _controller.SetConfig(ctrlConfig);
@@ -105,7 +105,7 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
 
         public void Start()
         {
-            l.Send(new LogMessage("[START]    Запуск DHCP-сервера"));
+            _logAgent.Send(new LogMessage("[START]    Запуск DHCP-сервера"));
 
             // Handlers are attached on each Start and detached in Stop, so Start and Stop must be
             // paired to avoid duplicate logging.
@@ -121,17 +121,17 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
 
             if (_isServerStarted)
             {
-                l.Send(new LogMessage("[START]    DHCP-сервер запущен"));
+                _logAgent.Send(new LogMessage("[START]    DHCP-сервер запущен"));
             }
         }
 
         private void OnIpAcknowledged(object? sender, IPAddress ip)
         {
-            l.Send(new LogMessage($"[ACK]     Устройство приняло IP: {ip}"));
+            _logAgent.Send(new LogMessage($"[ACK]     Устройство приняло IP: {ip}"));
             // A repeated ACK for the same address is logged but not raised again.
             if (!_acknowledgedIps.Add(ip))
             {
-                l.Send(new LogMessage($"[ACK]     IP {ip} уже был назначен, событие пропущено"));
+                _logAgent.Send(new LogMessage($"[ACK]     IP {ip} уже был назначен, событие пропущено"));
                 return;
             }
 
@@ -140,28 +140,28 @@ namespace ConfigurationEditor.DeviceCommunication.DhcpServer
 
         private void OnIpDeclined(object? sender, IPAddress ip)
         {
-            l.Send(new LogMessage($"[DECLINE] Устройство отклонило IP: {ip}"));
+            _logAgent.Send(new LogMessage($"[DECLINE] Устройство отклонило IP: {ip}"));
         }
 
         private void OnDhcpPacketReceived(object? sender, EventArgs e)
         {
-            l.Send(new LogMessage($"[PACKET]  DHCP-пакет получен ({DateTime.Now:HH:mm:ss})"));
+            _logAgent.Send(new LogMessage($"[PACKET]  DHCP-пакет получен ({DateTime.Now:HH:mm:ss})"));
         }
 
         private void OnConnectionLost(object? sender, IPAddress ip)
         {
-            l.Send(new LogMessage($"[TIMEOUT] Соединение потеряно (IP: {ip})"));
+            _logAgent.Send(new LogMessage($"[TIMEOUT] Соединение потеряно (IP: {ip})"));
         }
 
         private void OnServerStopped(object? sender, string msg)
         {
-            l.Send(new LogMessage("[STOP]    DHCP-сервер остановлен: " + msg));
+            _logAgent.Send(new LogMessage("[STOP]    DHCP-сервер остановлен: " + msg));
         }
 
 
         public void Stop()
         {
-            l.Send(new LogMessage("[STOP]    Остановка DHCP-сервера"));
+            _logAgent.Send(new LogMessage("[STOP]    Остановка DHCP-сервера"));
 
             _controller.IpAcknowledged -= OnIpAcknowledged;
             _controller.IpDeclined -= OnIpDeclined;
