@@ -68,7 +68,7 @@ public class DeviceInfo
         };
     }
 
-    // Konversionsmetode von CsDevTCP
+    // Conversion from CsDevTcp
     public static DeviceInfo FromNative(CsDevTcp tcp)
     {
         // Only the TCP endpoint is filled in; the serial fields stay at 0 or empty.
@@ -88,11 +88,11 @@ public class DeviceInfo
         };
     }
 
-    // Konversionsmetode von CsDevRTU
-    public static DeviceInfo FromNative(CsDevRtu tru)
+    // Conversion from CsDevRtu
+    public static DeviceInfo FromNative(CsDevRtu rtu)
     {
         // Only the serial settings are filled in; IpAddress and Port stay empty or 0.
-        var info = tru.Info;
+        var info = rtu.Info;
 
         return new DeviceInfo
         {
@@ -103,12 +103,12 @@ public class DeviceInfo
             HasPassword = info.HasPassword != 0,
             Algorithm = DeviceAlgorithm.FromNative(info.Algorithm),
             ConnectionType = ConnectionType.Rtu,
-            SerialPort = tru.SerialPort,
-            Baud = tru.Baud,
-            Parity = tru.Parity,
-            DataBit = tru.DataBit,
-            StopBit = tru.StopBit,
-            SlaveId = tru.SlaveId
+            SerialPort = rtu.SerialPort,
+            Baud = rtu.Baud,
+            Parity = rtu.Parity,
+            DataBit = rtu.DataBit,
+            StopBit = rtu.StopBit,
+            SlaveId = rtu.SlaveId
         };
     }
 
