@@ -25,23 +25,23 @@ public class DeviceParameters
     /// </summary>
     private string CreateParameterName(string inputName, string newName)
     {
-        String str;
+        string name;
         if (string.IsNullOrEmpty(newName))
         {
-            str = inputName;
+            name = inputName;
         }
         else if (string.IsNullOrEmpty(inputName))
         {
-            str = newName;
+            name = newName;
         }
         else
         {
             // The child name goes first, so the flattened path reads deepest-first, not
             // root-first.
-            str = newName + "\n" + inputName;
+            name = newName + "\n" + inputName;
         }
 
-        return str;
+        return name;
     }
 
     /// <summary>
@@ -60,16 +60,16 @@ public class DeviceParameters
             var newParam = param.CreateCopy();
             // Example: parameter "P" in child "B" of root "A" gives "P\nB\nA", which becomes
             // "P.B.A". One level deeper, only the first three segments are kept.
-            string[] strArray = CreateParameterName(name, newParam.Name).Split('\n', StringSplitOptions.RemoveEmptyEntries);
-            string? str = string.Empty;
-            int num2 = (int)strArray.Length > MaxLengthParameterName ? MaxLengthParameterName : (int)strArray.Length;
-            for (int i = 0; i < num2; i++)
+            string[] segments = CreateParameterName(name, newParam.Name).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            string flatName = string.Empty;
+            int segmentCount = segments.Length > MaxLengthParameterName ? MaxLengthParameterName : segments.Length;
+            for (int i = 0; i < segmentCount; i++)
             {
                 if (i != 0)
-                    str += ".";
-                str += strArray[i];
+                    flatName += ".";
+                flatName += segments[i];
             }
-            newParam.Name = str;
+            newParam.Name = flatName;
             list.Add(newParam);
         }
     }
