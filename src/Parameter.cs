@@ -259,7 +259,7 @@ public class EnumParameter: Parameter
     public override object? PreparedValue
     {
         get => _preparedOption;
-        set => _preparedOption = (EnumOption?)value!;
+        set => _preparedOption = (EnumOption?)value;
     }
 
     public List<EnumOption> Options { get; set; } = new();

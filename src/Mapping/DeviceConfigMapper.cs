@@ -227,8 +227,7 @@ public static class DeviceConfigMapper
 
         if (jsonCatalogue.Catalogues != null)
         {
-            List<ParameterCatalogue> mapCatalogues = MapCatalogues(jsonCatalogue.Catalogues);
-            catalogue.Children = mapCatalogues;
+            catalogue.Children = MapCatalogues(jsonCatalogue.Catalogues);
         }
         else
             catalogue.Children = new List<ParameterCatalogue>();
